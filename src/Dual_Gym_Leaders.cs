@@ -14,6 +14,7 @@ namespace MyLittleRebalance;
 
 // Remember the owner each status bonus modifier was attached to.
 
+/// <summary>Remembers the character each RoomStateAddStatusEffectOnStatusApplied is attached to.</summary>
 [HarmonyPatch(typeof(RoomStateModifierBase), nameof(RoomStateModifierBase.OnRoomModifierAttachedToOwner))]
 internal static class RememberStatusBonusOwnerPatch {
     /// <summary>
@@ -34,6 +35,12 @@ internal static class RememberStatusBonusOwnerPatch {
 // Apply the bonus status with the modifier's own owner as its source.
 // Modifiers without a recorded owner keep the vanilla path.
 
+/// <summary>
+/// Replaces RoomStateAddStatusEffectOnStatusApplied's trigger handling:
+/// when a status tracked by this modifier is applied, the bonus status is
+/// added with the modifier's owner as its source and flagged as coming
+/// from a room modifier.
+/// </summary>
 [HarmonyPatch(typeof(RoomStateAddStatusEffectOnStatusApplied), nameof(RoomStateAddStatusEffectOnStatusApplied.ApplyCharacterTriggerModification))]
 internal static class StatusBonusDualismPatch {
     private static bool Prefix(RoomStateAddStatusEffectOnStatusApplied __instance, ref IEnumerator __result,
@@ -41,8 +48,11 @@ internal static class StatusBonusDualismPatch {
         CharacterTriggerData.Trigger trigger, CharacterState affectedCharacter, CharacterState.FireTriggersData fireTriggersData) {
 
         if (!RememberStatusBonusOwnerPatch.Owners.TryGetValue(__instance, out CharacterState owner))
+            // A modifier that never got attached: leave it to the game.
             return true;
 
+        // The original is skipped entirely, so the game's own handling does not also add the
+        // status.
         __result = Apply(owner, ___thisInstTrackingId, ___addStatusEffectParams, trigger, affectedCharacter, fireTriggersData);
         return false;
     }
@@ -51,8 +61,11 @@ internal static class StatusBonusDualismPatch {
         CharacterState.AddStatusEffectParams addStatusEffectParams,
         CharacterTriggerData.Trigger trigger, CharacterState affectedCharacter, CharacterState.FireTriggersData fireTriggersData) {
 
+        // Only reacts to applications tagged with this modifier's tracking id, so other modifiers'
+        // triggers are ignored.
         if (trigger == CharacterTriggerData.Trigger.StatusEffectApplied && fireTriggersData != null &&
             fireTriggersData.paramInt2 == trackingId) {
+            // This mutates the shared params instance held by the modifier, not a copy.
             addStatusEffectParams.fromRoomModifier = true;
             affectedCharacter.AddStatusEffect(fireTriggersData.paramString, fireTriggersData.paramInt, addStatusEffectParams,
                 owner, true, false, true, false, false);

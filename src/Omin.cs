@@ -9,10 +9,15 @@ namespace MyLittleRebalance;
 
 // Irontongue loses its override description.
 
+/// <summary>
+/// Blank out the override description key of the Irontongue card.
+/// </summary>
 [HarmonyPatch(typeof(CardData), nameof(CardData.GetOverrideDescriptionKey))]
 internal static class IrontongueDescriptionPatch {
     private static void Postfix(CardData __instance, ref string __result) {
+        // Matches the asset name, so other cards keep their override description key.
         if (__instance.name == "Irontongue")
+            // An empty key makes the card fall back to its regular description.
             __result = string.Empty;
     }
 }

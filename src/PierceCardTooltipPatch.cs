@@ -8,8 +8,15 @@ using HarmonyLib;
 
 namespace MyLittleRebalance;
 
+/// <summary>
+/// Replace Pierce's card tooltip text with a plain description of what a
+/// stack does.
+/// </summary>
 [HarmonyPatch(typeof(CustomLocalizationTermRegistry), nameof(CustomLocalizationTermRegistry.LoadData))]
 internal static class PierceCardTooltipPatch {
+    /// <summary>
+    /// Prefix so the term is registered before the game loads its own data.
+    /// </summary>
     private static void Prefix(CustomLocalizationTermRegistry __instance) {
         __instance.Register("StatusEffect_conductor_pierce_CardTooltipText", new LocalizationTerm {
             Key = "StatusEffect_conductor_pierce_CardTooltipText",

@@ -9,10 +9,18 @@ namespace MyLittleRebalance;
 
 // Show the fixedattack status with its stack count and the default room modifier icon.
 
+/// <summary>
+/// Show the Fixed Attack status: no longer hidden, with a stack count and
+/// the default room modifier icon.
+/// </summary>
 [HarmonyPatch(typeof(StatusEffectManager), "Start")]
 internal static class UnhideFixedAttackPatch {
     private static void Postfix(StatusEffectManager __instance, StatusEffectsDisplayData ___displayData) {
-        StatusEffectData data = __instance.GetStatusEffectDataById("fixedattack");
+        // Runs after Start so the status data is loaded; the result is not null-checked, so a
+        // missing "fixedattack" id throws here.
+        StatusEffectData data = __instance.GetStatusEffectDataById("fixedattack", true);
+        // The fields are private, so they are written by reflection; the field names must match
+        // the game's.
         AccessTools.Field(typeof(StatusEffectData), "hidden").SetValue(data, false);
         AccessTools.Field(typeof(StatusEffectData), "showStackCount").SetValue(data, true);
         // The icon is the default room modifier icon, read from the display data field captured
