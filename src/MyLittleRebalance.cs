@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BepInEx;
+using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using Microsoft.Extensions.Configuration;
@@ -26,9 +27,14 @@ public class Plugin : BaseUnityPlugin
     /// </summary>
     internal static ManualLogSource Logger = new(MyPluginInfo.PLUGIN_GUID);
 
+    /// <summary>Seconds the Steward's attack waits after its Train Whistle; bound in Awake.</summary>
+    public static ConfigEntry<float> TrainWhistleDelay;
+
     public void Awake()
     {
         Logger = base.Logger;
+        TrainWhistleDelay = Config.Bind("Conductor Steward", "TrainWhistleDelay", 0.5f,
+            "Seconds the Steward's attack waits after its Train Whistle sounds.");
         // Include every JSON file the mod ships as asset definitions.
         string pluginDirectory = Path.GetDirectoryName(Info.Location);
         // Throws if the json folder is missing. Ordinal sorting keeps the merge order independent
