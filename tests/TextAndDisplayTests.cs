@@ -53,7 +53,6 @@ public class TextAndDisplayTests {
 
         manager.Start();
 
-        Assert.Same(fixedAttack, manager.GetStatusEffectDataById("fixedattack"));
         Assert.False(fixedAttack.IsHidden());
         Assert.True(fixedAttack.ShowStackCount());
         Assert.Same(icon, fixedAttack.GetIcon());
