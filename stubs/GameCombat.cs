@@ -292,31 +292,34 @@ public class StatusEffectState {
 
     /// <summary>Whether the status acts on this hit.</summary>
     public virtual bool TestTrigger(InputTriggerParams inputTriggerParams) => true;
+
+    /// <summary>A defensive status acts on a hit unless its damage pierces.</summary>
+    protected static bool ActsAgainst(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
 }
 
-// The defensive statuses do not act against piercing damage.
+// The defensive statuses each declare TestTrigger, sharing one check.
 public class StatusEffectArmorState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 public class StatusEffectSpellShieldState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 public class StatusEffectDamageShieldState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 public class StatusEffectDamageReductionState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 public class StatusEffectSpellWeaknessState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 public class StatusEffectTitanskinState : StatusEffectState {
-    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => !DamageHelper.IsPiercingDamage(inputTriggerParams.damageSourceCard);
+    public override bool TestTrigger(InputTriggerParams inputTriggerParams) => ActsAgainst(inputTriggerParams);
 }
 
 // ---------- rooms ----------
