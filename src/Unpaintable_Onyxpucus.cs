@@ -1,6 +1,6 @@
 /*
  * Lets a card effect give one room more monster slots than the floor default, and makes spawning
- * and teleport targeting honor that. Penumbra holds reflection accessors into RoomState,
+ * and teleport targeting honor that. RoomMonsterSlots holds reflection accessors into RoomState,
  * SpawnPointGroup and RoomManager. SetMonsterSlots appends spawn points and their UI objects to a
  * room's monster group, sets the group's count override, then refreshes the temporary copy and
  * positions. The card effect calls it for the selected non-pyre room. Two transpilers route the
@@ -22,7 +22,7 @@ namespace MyLittleRebalance;
 // Per-room monster slot counts: rooms can grow their own spawn point group, and
 // readers of the per-floor count are redirected to the room's own count.
 
-internal static class Penumbra {
+internal static class RoomMonsterSlots {
     private static readonly AccessTools.FieldRef<RoomState, SpawnPointGroup> MonsterGroup =
         AccessTools.FieldRefAccess<RoomState, SpawnPointGroup>("monsterSpawnPointGroup");
     private static readonly AccessTools.FieldRef<RoomState, RoomState.SpawnPlacement> Placement =
@@ -105,7 +105,7 @@ public sealed class CardEffectSetRoomMonsterSpawnPoints : CardEffectBase {
         RoomManager roomManager = coreGameManagers.GetRoomManager();
         RoomState room = roomManager.GetRoom(cardEffectParams.selectedRoom);
         if (room != null && !room.GetIsPyreRoom())
-            Penumbra.SetMonsterSlots(room, roomManager, cardEffectState.GetParamInt());
+            RoomMonsterSlots.SetMonsterSlots(room, roomManager, cardEffectState.GetParamInt());
         yield break;
     }
 }
@@ -129,7 +129,7 @@ internal static class SpawnMonsterSlotsPatch {
         FieldInfo roomField = original.DeclaringType.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
             .Single(f => f.FieldType == typeof(RoomState) && f.Name.StartsWith("<room>"));
         MethodInfo getCount = AccessTools.Method(typeof(SaveManager), nameof(SaveManager.GetNumSpawnPointsPerFloor));
-        MethodInfo slotsForRoom = AccessTools.Method(typeof(Penumbra), nameof(Penumbra.SlotsForRoom));
+        MethodInfo slotsForRoom = AccessTools.Method(typeof(RoomMonsterSlots), nameof(RoomMonsterSlots.SlotsForRoom));
 
         int replaced = 0;
         foreach (CodeInstruction instruction in instructions) {
@@ -156,7 +156,7 @@ internal static class SpawnMonsterSlotsPatch {
 internal static class TeleportSlotsPatch {
     private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) {
         MethodInfo getCount = AccessTools.Method(typeof(CombatManager), nameof(CombatManager.NumSpawnPointsPerFloor));
-        MethodInfo slotsForRoom = AccessTools.Method(typeof(Penumbra), nameof(Penumbra.SlotsForRoom));
+        MethodInfo slotsForRoom = AccessTools.Method(typeof(RoomMonsterSlots), nameof(RoomMonsterSlots.SlotsForRoom));
 
         foreach (CodeInstruction instruction in instructions) {
             yield return instruction;
