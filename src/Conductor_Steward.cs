@@ -38,7 +38,7 @@ internal static class TrainWhistleFirstPatch {
         if (playCard.GetAssetName() != "RailforgedChampionConductorStewardAbility" || data == null) return;
 
         // Play takes precedence over UnitAbility; with neither cue nothing is played or armed.
-        string cue = data.HasCue("Play") ? "Play" : data.HasCue("UnitAbility") ? "UnitAbility" : null!;
+        string? cue = data.HasCue("Play") ? "Play" : data.HasCue("UnitAbility") ? "UnitAbility" : null;
         if (cue == null) return;
 
         // Cleared before playing so the PlaySfx prefix lets this patch's own call through; the
