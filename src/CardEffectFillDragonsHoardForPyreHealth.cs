@@ -41,7 +41,7 @@ public sealed class CardEffectFillDragonsHoardForPyreHealth : CardEffectBase {
         int perGained = cardEffectState.GetParamInt();
         // With 3 gained and a parameter of 2 the pyre takes 6. A zero or negative parameter skips
         // the damage, but the hoard is still filled.
-        int damage    = gained * perGained;
+        int damage = gained * perGained;
 
         CharacterState pyreHeart = coreGameManagers.GetRoomManager().GetPyreRoom()?.GetPyreHeart();
         if (damage > 0 && pyreHeart != null)
